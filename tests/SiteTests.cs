@@ -9,7 +9,7 @@ using Xunit;
 namespace AddV6Headers.Tests
 {
     /// <summary>
-    /// The site as the README starts it: 002_AppCode/run in a process group of its own, ended as a whole.
+    /// The site as the README starts it: ./run in a process group of its own, ended as a whole.
     /// </summary>
     public class Site : IDisposable
     {
@@ -19,7 +19,7 @@ namespace AddV6Headers.Tests
 
         public Site()
         {
-            string run = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_AppCode/run");
+            string run = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../run");
             _run = Process.Start(new ProcessStartInfo("setsid", Path.GetFullPath(run)) { UseShellExecute = false });
 
             //The first request compiles App_Code, so wait for it a while.
