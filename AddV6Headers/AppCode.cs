@@ -26,8 +26,7 @@ namespace AddV6Headers
         {
             StreamReader streamReader = new StreamReader(stream);
             streamReader.BaseStream.Seek(0, SeekOrigin.Begin);
-            string responseXml = streamReader.ReadToEnd();
-            return responseXml;
+            return streamReader.ReadToEnd();
         }
 
         public static void RewindStream(Stream stream)
